@@ -1,5 +1,4 @@
 using Data.Statistics;
-using Gameplay.Utils;
 using UnityEngine;
 using UnityEngine.Events;
 using Dordevel;
@@ -186,7 +185,7 @@ namespace Gameplay.Units
                         SoundManager.Vibrate(0.5f);
 
                         fx.ShowScore(other.Position, 1);
-                        fx.ExplodePhysical(explodePosition);
+                        fx.ExplodePhysical(explodePosition, explodeRadius, 10f);
                         fx.ShowScore(explodePosition, 5);
                     }
                 }

@@ -49,7 +49,7 @@ namespace Gameplay.Units
             {
                 _targetUnit = value;
                 if (value)
-                    Unit.Pursuit(value.transform);
+                    Unit.Pursuit(value.transform, true);
             }
         }
 

@@ -302,7 +302,7 @@ namespace Gameplay.Units
             if (SingletonBehaviour<GameModeController>.IsInstanced)
             {
                 var gameModes = SingletonBehaviour<GameModeController>.Instance;
-                if ((GameModeController.Mode == GameMode.Manual) && (gameModes.ModeTimerDuration > 0))
+                if ((GameModeController.Mode == GameModeController.GameMode.Timer) && (gameModes.ModeTimerDuration > 0))
                 {
                     // Spreads the creeps still missing across the mode timer so the limit is
                     // reached as it ends.

@@ -1,4 +1,4 @@
-using Data.Users;
+using Data;
 using Gameplay;
 using Gameplay.Units;
 using UnityEngine;

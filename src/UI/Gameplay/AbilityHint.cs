@@ -1,5 +1,5 @@
 using System.Collections;
-using Data.Users;
+using Data;
 using Gameplay;
 using UnityEngine;
 using UnityEngine.UI;

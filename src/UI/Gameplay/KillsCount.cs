@@ -1,4 +1,4 @@
-using Data.Users;
+using Data;
 using UnityEngine;
 using UnityEngine.UI;
 using Dordevel.Helpers.Singletons;

@@ -64,8 +64,8 @@ namespace UI.Screens
 
 			switch (mode.GameResult)
 			{
-				case GameModeController.Outcome.Second:
-				case GameModeController.Outcome.First:
+				case GameModeController.Outcome.TimeOut:
+				case GameModeController.Outcome.Win:
 					BuildLeaderboard(false);
 					break;
 				case GameModeController.Outcome.Lose:

@@ -1,3 +1,4 @@
+using Dordevel;
 using Dordevel.UI;
 using Gameplay;
 using Data;

@@ -1,5 +1,5 @@
 using Data.Skins;
-using Data.Users;
+using static Data.Users;
 using Gameplay.Units;
 using UnityEngine;
 using UnityEngine.UI;
@@ -51,12 +51,12 @@ namespace UI.Screens
         {
             if (title)
             {
-                // The enum name goes into the key, so Score.Winner gives "reward_Winner".
+                // The enum name goes into the key, so Score.Experience gives "reward_Experience".
                 title.ID = $"reward_{score}";
             }
-            // Only a win activates the rank block. For other scores, both reward objects keep
+            // Only experience activates the rank block. For other scores, both reward objects keep
             // whatever state they had.
-            if (score == Score.Winner)
+            if (score == Score.Experience)
             {
                 if (rank)
                 {
@@ -64,7 +64,7 @@ namespace UI.Screens
                 }
                 SetActiveReward(rankReward);
             }
-            // The chime plays for every score, not only for a win.
+            // The chime plays for every score, not only for experience.
             SoundManager.Play("SUCCESS CHIME Bells Sparkle Tune 04");
         }
 

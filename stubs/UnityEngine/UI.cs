@@ -1,0 +1,130 @@
+// Stand-in for the Unity engine (UnityEngine.UI, UnityEngine.EventSystems): widgets that hold their state; layout does nothing.
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.EventSystems
+{
+    public interface IEventSystemHandler { }
+    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
+    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
+    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
+    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+
+    public class EventSystem : MonoBehaviour { }
+
+    public class PointerEventData
+    {
+        public PointerEventData(EventSystem eventSystem) { }
+
+        public Vector2 position { get; set; }
+    }
+}
+
+namespace UnityEngine.UI
+{
+    public class Graphic : MonoBehaviour
+    {
+        public Color color { get; set; } = Color.white;
+        public bool raycastTarget { get; set; } = true;
+    }
+
+    public class Image : Graphic
+    {
+        public Sprite sprite { get; set; }
+        public float fillAmount { get; set; } = 1f;
+    }
+
+    public class RawImage : Graphic
+    {
+        public Texture texture { get; set; }
+        public Rect uvRect { get; set; } = new Rect(0f, 0f, 1f, 1f);
+    }
+
+    public class Text : Graphic
+    {
+        public string text { get; set; } = string.Empty;
+    }
+
+    public class Selectable : MonoBehaviour
+    {
+        public bool interactable { get; set; } = true;
+    }
+
+    public class Button : Selectable, IPointerClickHandler
+    {
+        public class ButtonClickedEvent : UnityEvent { }
+
+        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            if (isActiveAndEnabled && interactable)
+                onClick.Invoke();
+        }
+    }
+
+    public class Toggle : Selectable, IPointerClickHandler
+    {
+        public class ToggleEvent : UnityEvent<bool> { }
+
+        private bool on;
+
+        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+        public bool isOn
+        {
+            get => on;
+            set
+            {
+                if (on == value)
+                    return;
+                on = value;
+                onValueChanged.Invoke(value);
+            }
+        }
+
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            if (isActiveAndEnabled && interactable)
+                isOn = !isOn;
+        }
+    }
+
+    public class Slider : Selectable
+    {
+        private float current;
+
+        public float minValue { get; set; }
+        public float maxValue { get; set; } = 1f;
+        public float value { get => current; set => current = Mathf.Clamp(value, minValue, maxValue); }
+    }
+
+    public class InputField : Selectable
+    {
+        public class SubmitEvent : UnityEvent<string> { }
+
+        private string current = string.Empty;
+
+        public Text textComponent { get; set; }
+        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
+        public string text
+        {
+            get => current;
+            set
+            {
+                current = value ?? string.Empty;
+                if (textComponent)
+                    textComponent.text = current;
+            }
+        }
+    }
+
+    public class GridLayoutGroup : MonoBehaviour
+    {
+        public int constraintCount { get; set; } = 2;
+    }
+
+    public static class LayoutRebuilder
+    {
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
+    }
+}
