@@ -63,21 +63,15 @@ namespace UnityEngine
     public static class Input
     {
         private static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
-        private static readonly HashSet<KeyCode> pressed = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
 
         public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out var value) ? value : 0f;
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
 
         public static void SetAxis(string axisName, float value) => axes[axisName] = Mathf.Clamp(value, -1f, 1f);
-        public static void PressKey(KeyCode key) => pressed.Add(key);
+        public static void PressKey(KeyCode key) => down.Add(key);
 
-        internal static void EndFrame()
-        {
-            down.Clear();
-            down.UnionWith(pressed);
-            pressed.Clear();
-        }
+        internal static void EndFrame() => down.Clear();
     }
 
     // Kept in PlayerPrefs.json under Application.persistentDataPath.

@@ -329,6 +329,10 @@ namespace Gameplay.Units
 
         private void FixedUpdate()
         {
+            // Init runs a few frames after the scene loads; until then there are no units.
+            if (gameplay == null)
+                return;
+
             for (var i = 0; i < checkLostBatchSize; i++)
                 CheckLostNextUnit();
 
