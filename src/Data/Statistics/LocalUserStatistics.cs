@@ -32,8 +32,9 @@ namespace Data.Statistics
 
 			CheckFingerPrint();
 
-			// Every Init counts as a new session, and the running total is sent.
+			// Every Init counts as a new session, saved at once, and the running total is sent.
 			var session = Log(UserStat.Session);
+			Save();
 			Amplitude.Instance.logEvent("Start Session custom", new System.Collections.Generic.Dictionary<string, object>() { { "session", session } });
 
 			// The install day is stored once and never overwritten.
