@@ -164,7 +164,7 @@ namespace Gameplay.Units
                     
                     for (int i = 0; i < 5; i++)
                     {
-                        var creep = creeps.Get();
+                        var creep = creeps.Get(crowdNone: true);
                         if (creep == null)
                         {
                             // If the pool runs dry, the remaining count is spawned at the burst

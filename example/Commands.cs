@@ -1,0 +1,91 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using Dordevel.UI;
+using UI;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+// The input lines the host takes; see README.
+public static class Commands
+{
+    public static void Execute(string line)
+    {
+        var words = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+        switch (words.FirstOrDefault())
+        {
+            case null:
+                break;
+            case "click" when words.Length > 1:
+                var index = words.Length > 2 ? int.Parse(words[2]) - 1 : 0;
+                var clickable = Find<Selectable>(words[1]).Where(s => s is IPointerClickHandler).ElementAtOrDefault(index);
+                if (clickable == null)
+                    Console.WriteLine($"No button '{words[1]}' here.");
+                else
+                    ((IPointerClickHandler)clickable).OnPointerClick(new PointerEventData(null));
+                PlayerLoop.Frame();
+                break;
+            case "type" when words.Length > 1:
+                var field = Find<InputField>(words[1]).FirstOrDefault();
+                if (field == null)
+                    Console.WriteLine($"No field '{words[1]}' here.");
+                else
+                {
+                    field.text = words.Length > 2 ? words[2] : string.Empty;
+                    field.onEndEdit.Invoke(field.text);
+                }
+                PlayerLoop.Frame();
+                break;
+            case "swipe" when words.Length > 1:
+                var area = Find<SwipeArea>(null).FirstOrDefault();
+                var start = new Vector2(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f);
+                var end = start + Vector2.right * Mathf.Min(UnityEngine.Screen.width, UnityEngine.Screen.height) * (words[1] == "left" ? -0.2f : 0.2f);
+                area?.OnPointerDown(new PointerEventData(null) { position = start });
+                area?.OnDrag(new PointerEventData(null) { position = end });
+                area?.OnPointerUp(new PointerEventData(null) { position = end });
+                PlayerLoop.Frame();
+                break;
+            case "steer" when words.Length > 2:
+                Input.SetAxis("Horizontal", float.Parse(words[1], CultureInfo.InvariantCulture));
+                Input.SetAxis("Vertical", float.Parse(words[2], CultureInfo.InvariantCulture));
+                break;
+            case "back":
+                Input.PressKey(KeyCode.Escape);
+                PlayerLoop.Frame();
+                break;
+            case "wait" when words.Length > 1:
+                PlayerLoop.Run(float.Parse(words[1], CultureInfo.InvariantCulture));
+                break;
+            case "show":
+                Show();
+                break;
+            default:
+                Console.WriteLine("Commands: click NAME [N], type NAME TEXT, swipe left|right, steer X Y, back, wait SECONDS, show");
+                break;
+        }
+    }
+
+    // The active widgets of that name on the top screen; any name when it is null.
+    public static T[] Find<T>(string name) where T : Component =>
+        ScreenController.Top.GetComponentsInChildren<T>().Where(c => name == null || c.name.Replace("(Clone)", string.Empty) == name).ToArray();
+
+    // The top screen's texts and buttons, after the loading screen's texts while a scene loads.
+    private static void Show()
+    {
+        var top = ScreenController.Top;
+        foreach (var screen in new Component[] { Loading.Instance, top }.Where(s => s && s.gameObject.activeInHierarchy))
+        {
+            Console.WriteLine($"[{screen.name}]");
+            foreach (var text in screen.GetComponentsInChildren<Text>().Where(t => t.text.Length > 0))
+                Console.WriteLine($"  {Path(text.transform, screen.transform)}: {text.text}");
+        }
+        var buttons = top.GetComponentsInChildren<Selectable>().Where(s => s is IPointerClickHandler).Select(s =>
+            s.name.Replace("(Clone)", string.Empty) + (s is Toggle toggle ? (toggle.isOn ? " [x]" : " [ ]") : string.Empty) + (s.interactable ? string.Empty : " (disabled)"));
+        Console.WriteLine($"  buttons: {string.Join(", ", buttons)}");
+    }
+
+    private static string Path(Transform transform, Transform root) =>
+        transform == root || transform.parent == root ? transform.name.Replace("(Clone)", string.Empty) :
+        Path(transform.parent, root) + "/" + transform.name.Replace("(Clone)", string.Empty);
+}
