@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
+using Gameplay;
+using Gameplay.Units;
 using UnityEngine;
 using Xunit;
 
@@ -32,6 +35,26 @@ public abstract class GameTest : IDisposable
     {
         Application.logMessageReceived -= OnLog;
         Assert.Empty(errors);
+    }
+
+    // Takes the followers that ranks gave the crowds, so every crowd is its master alone.
+    protected static void LeaveMastersAlone()
+    {
+        foreach (var crowd in CrowdController.Instance.Crowds)
+            foreach (var unit in crowd.Units.Where(u => !u.IsMaster).ToArray())
+                crowd.Remove(unit);
+    }
+
+    protected static void Place(Unit unit, float x, float y) => unit.Position = new Vector2(x, y);
+
+    // Puts the second unit against the first one, with both crowds able to interact, for one physics step.
+    protected static void Touch(Unit unit, Unit other, float x, float y)
+    {
+        unit.Crowd.InteractionsCountLimit = other.Crowd.InteractionsCountLimit = 2f;
+        Place(unit, x, y);
+        Place(other, x + 0.8f, y);
+        PlayerLoop.Frame();
+        PlayerLoop.Frame();
     }
 
     private void OnLog(string message, string stackTrace, LogType type)

@@ -29,12 +29,19 @@ public class MatchTests : GameTest
         Assert.Equal("0", texts.Single(t => t.name == "KillsCount").text);
         Assert.Equal(8 * 2 + 1 + 1, screen.GetComponentInChildren<HUDMarks>().transform.childCount);
         Assert.Equal("game_start", Amplitude.Instance.Events.Last().name);
+
+        var gameplay = GameplayController.Instance;
+        Commands.Execute("click Restart");
+        PlayerLoop.Run(0.5f);
+        Assert.NotSame(gameplay, GameplayController.Instance);
+        Assert.IsType<MainMenuScreen>(ScreenController.Top);
     }
 
     [Fact]
     public void ALargerCrowdTakesFollowersEqualOnesBounceAndAMasterIsTakenOnlyWhenAlone()
     {
         Commands.Execute("click Play");
+        LeaveMastersAlone();
         var local = CrowdController.Instance.LocalPlayerCrowd;
         var bots = CrowdController.Instance.Crowds.Where(c => c != local).ToArray();
         var victim = bots[0];
@@ -100,17 +107,5 @@ public class MatchTests : GameTest
         Assert.False(crowd.IsAbilityInUse);
         Assert.Equal(speed, crowd.Master.MoveSpeed);
         Assert.True(crowd.IsAbilityCanUse);
-    }
-
-    private static void Place(Unit unit, float x, float y) => unit.Position = new Vector2(x, y);
-
-    // Puts the second unit against the first one, with both crowds able to interact, for one physics step.
-    private static void Touch(Unit unit, Unit other, float x, float y)
-    {
-        unit.Crowd.InteractionsCountLimit = other.Crowd.InteractionsCountLimit = 2f;
-        Place(unit, x, y);
-        Place(other, x + 0.8f, y);
-        PlayerLoop.Frame();
-        PlayerLoop.Frame();
     }
 }
