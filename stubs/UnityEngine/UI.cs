@@ -1,4 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine.UI, UnityEngine.EventSystems): widgets that hold their state; layout does nothing.
+using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -69,6 +70,7 @@ namespace UnityEngine.UI
 
         private bool on;
 
+        public ToggleGroup group { get; set; }
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
         public bool isOn
         {
@@ -77,8 +79,13 @@ namespace UnityEngine.UI
             {
                 if (on == value)
                     return;
-                on = value;
-                onValueChanged.Invoke(value);
+                // In a group that can't be switched off, the only toggle that is on stays on.
+                on = value || (group && !group.allowSwitchOff && !group.toggles.Exists(t => t != this && t.on));
+                if (on && group)
+                    foreach (var other in group.toggles.ToArray())
+                        if (other != this)
+                            other.isOn = false;
+                onValueChanged.Invoke(on);
             }
         }
 
@@ -87,6 +94,16 @@ namespace UnityEngine.UI
             if (isActiveAndEnabled && interactable)
                 isOn = !isOn;
         }
+
+        private void OnEnable() => group?.toggles.Add(this);
+        private void OnDisable() => group?.toggles.Remove(this);
+    }
+
+    public class ToggleGroup : MonoBehaviour
+    {
+        internal readonly List<Toggle> toggles = new List<Toggle>();
+
+        public bool allowSwitchOff { get; set; }
     }
 
     public class Slider : Selectable
