@@ -3,7 +3,6 @@ using Data;
 using Data.Statistics;
 using Dordevel.UI;
 using Gameplay;
-using Gameplay.Units;
 using UI.Gameplay;
 using UI.Screens;
 using UnityEngine;
@@ -47,12 +46,8 @@ public class FinishTests : GameTest
     public void LosingTheLocalMasterEndsTheMatchAtOnceWithTheWinnersNameAndOnlyTheLocalRow()
     {
         Commands.Execute("click Play");
-        LeaveMastersAlone();
-        var local = CrowdController.Instance.LocalPlayerCrowd;
-        var winner = CrowdController.Instance.Crowds.First(c => c != local);
-        winner.Add(UnitsController.Instance.Units.First(u => u.Crowd == null));
 
-        Touch(winner.Master, local.Master, 100, 100);
+        var winner = LoseTheLocalMaster();
 
         Assert.Equal(GameModeController.Outcome.Lose, GameModeController.Instance.GameResult);
         var screen = Assert.IsType<FinishScreen>(ScreenController.Top);

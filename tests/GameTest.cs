@@ -45,6 +45,17 @@ public abstract class GameTest : IDisposable
                 crowd.Remove(unit);
     }
 
+    // A bot's crowd of two takes the local master, left alone; returns the winner.
+    protected static CrowdController.Crowd LoseTheLocalMaster()
+    {
+        LeaveMastersAlone();
+        var local = CrowdController.Instance.LocalPlayerCrowd;
+        var winner = CrowdController.Instance.Crowds.First(c => c != local);
+        winner.Add(UnitsController.Instance.Units.First(u => u.Crowd == null));
+        Touch(winner.Master, local.Master, 100, 100);
+        return winner;
+    }
+
     protected static void Place(Unit unit, float x, float y) => unit.Position = new Vector2(x, y);
 
     // Puts the second unit against the first one, with both crowds able to interact, for one physics step.

@@ -17,7 +17,6 @@ namespace UnityEngine.Events
         public void RemoveAllListeners() => listeners.Clear();
 
         protected void Add(Delegate listener) => listeners.Add(listener);
-        protected void Remove(Delegate listener) => listeners.Remove(listener);
 
         // As in Unity, a listener whose target object has been destroyed is not called.
         protected T[] Calls<T>() where T : Delegate => listeners.Where(l => !(l.Target is Object o) || o).Cast<T>().ToArray();
@@ -26,7 +25,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => Add(call);
-        public void RemoveListener(UnityAction call) => Remove(call);
         public void Invoke()
         {
             foreach (var call in Calls<UnityAction>())
@@ -37,7 +35,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Remove(call);
         public void Invoke(T0 arg0)
         {
             foreach (var call in Calls<UnityAction<T0>>())
@@ -48,7 +45,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0, T1> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1> call) => Add(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => Remove(call);
         public void Invoke(T0 arg0, T1 arg1)
         {
             foreach (var call in Calls<UnityAction<T0, T1>>())
@@ -59,7 +55,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0, T1, T2> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1, T2> call) => Add(call);
-        public void RemoveListener(UnityAction<T0, T1, T2> call) => Remove(call);
         public void Invoke(T0 arg0, T1 arg1, T2 arg2)
         {
             foreach (var call in Calls<UnityAction<T0, T1, T2>>())

@@ -299,7 +299,6 @@ namespace UnityEngine
         }
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
-        public Vector3 lossyScale => parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale);
         public Vector3 right => rotation * Vector3.right;
         public Vector3 up => rotation * Vector3.up;
         public Vector3 forward => rotation * Vector3.forward;
@@ -314,7 +313,6 @@ namespace UnityEngine
             var local = Quaternion.Inverse(localRotation) * ((parentTransform == null ? point : parentTransform.InverseTransformPoint(point)) - localPosition);
             return new Vector3(local.x / localScale.x, local.y / localScale.y, local.z / localScale.z);
         }
-        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
         public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
 
         internal virtual void CopyFrom(Transform source)
@@ -329,8 +327,6 @@ namespace UnityEngine
     {
         public Vector2 anchorMin { get; set; }
         public Vector2 anchorMax { get; set; }
-        public Vector2 anchoredPosition { get; set; }
-        public Vector2 sizeDelta { get; set; }
 
         internal override void CopyFrom(Transform source)
         {
@@ -339,8 +335,6 @@ namespace UnityEngine
             {
                 anchorMin = rect.anchorMin;
                 anchorMax = rect.anchorMax;
-                anchoredPosition = rect.anchoredPosition;
-                sizeDelta = rect.sizeDelta;
             }
         }
     }

@@ -66,20 +66,14 @@ namespace UnityEngine
     public class Collision2D
     {
         public Collider2D collider { get; internal set; }
-        public Collider2D otherCollider { get; internal set; }
-        public Rigidbody2D rigidbody => collider.attachedRigidbody;
         public GameObject gameObject => collider.gameObject;
-        public Transform transform => collider.transform;
     }
 
     public struct RaycastHit2D
     {
         public Collider2D collider { get; internal set; }
         public Vector2 point { get; internal set; }
-        public float distance { get; internal set; }
         public float fraction { get; internal set; }
-        public Rigidbody2D rigidbody => collider ? collider.attachedRigidbody : null;
-        public Transform transform => collider ? collider.transform : null;
 
         public static implicit operator bool(RaycastHit2D hit) => hit.collider;
     }
@@ -94,7 +88,6 @@ namespace UnityEngine
 
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) =>
             ignoredLayers[layer1, layer2] = ignoredLayers[layer2, layer1] = ignore;
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => ignoredLayers[layer1, layer2];
 
         public static RaycastHit2D Linecast(Vector2 start, Vector2 end, int layerMask = -1) =>
             LinecastAll(start, end, layerMask).FirstOrDefault();
@@ -109,7 +102,6 @@ namespace UnityEngine
                         collider = collider,
                         fraction = fraction,
                         point = Vector2.Lerp(start, end, fraction),
-                        distance = (end - start).magnitude * fraction,
                     });
             return hits.OrderBy(h => h.fraction).ToArray();
         }
@@ -214,8 +206,8 @@ namespace UnityEngine
                 }
                 else
                 {
-                    Notify(a, "OnCollisionEnter2D", new Collision2D { collider = b, otherCollider = a });
-                    Notify(b, "OnCollisionEnter2D", new Collision2D { collider = a, otherCollider = b });
+                    Notify(a, "OnCollisionEnter2D", new Collision2D { collider = b });
+                    Notify(b, "OnCollisionEnter2D", new Collision2D { collider = a });
                 }
             }
         }

@@ -36,7 +36,6 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        public bool enabled { get; set; } = true;
         public Material sharedMaterial { get; set; }
 
         // Seen when its position falls inside the main camera's viewport.
@@ -56,7 +55,6 @@ namespace UnityEngine
     public sealed class SpriteRenderer : Renderer
     {
         public Color color { get; set; } = Color.white;
-        public Sprite sprite { get; set; }
     }
 
     public sealed class TrailRenderer : Renderer
@@ -96,10 +94,9 @@ namespace UnityEngine
         public AudioClip clip { get; set; }
         public bool loop { get; set; }
         public float volume { get; set; } = 1f;
-        public bool isPlaying { get; private set; }
 
-        public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
+        public void Play() { }
+        public void Stop() { }
     }
 
     public static class Gizmos

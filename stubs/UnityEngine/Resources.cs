@@ -9,7 +9,6 @@ using System.Text.Json;
 namespace UnityEngine
 {
     public class Sprite : Object { }
-    public class Texture : Object { }
     public class Material : Object { }
     public class Mesh : Object { }
 

@@ -25,7 +25,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Write(message, LogType.Log);
-        public static void LogWarning(object message) => Write(message, LogType.Warning);
         public static void LogError(object message) => Write(message, LogType.Error);
         public static void LogException(Exception exception) => Write(exception, LogType.Exception);
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
@@ -57,7 +56,7 @@ namespace UnityEngine
         public static int height { get; set; } = 1920;
     }
 
-    public enum KeyCode { None = 0, Escape = 27 }
+    public enum KeyCode { Escape = 27 }
 
     // The host sets the axes and presses keys; a pressed key is down for the next frame only.
     public static class Input

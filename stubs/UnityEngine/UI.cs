@@ -5,11 +5,10 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.EventSystems
 {
-    public interface IEventSystemHandler { }
-    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
-    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
-    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+    public interface IPointerDownHandler { void OnPointerDown(PointerEventData eventData); }
+    public interface IPointerUpHandler { void OnPointerUp(PointerEventData eventData); }
+    public interface IDragHandler { void OnDrag(PointerEventData eventData); }
+    public interface IPointerClickHandler { void OnPointerClick(PointerEventData eventData); }
 
     public class EventSystem : MonoBehaviour { }
 
@@ -37,7 +36,6 @@ namespace UnityEngine.UI
 
     public class RawImage : Graphic
     {
-        public Texture texture { get; set; }
         public Rect uvRect { get; set; } = new Rect(0f, 0f, 1f, 1f);
     }
 
@@ -79,8 +77,8 @@ namespace UnityEngine.UI
             {
                 if (on == value)
                     return;
-                // In a group that can't be switched off, the only toggle that is on stays on.
-                on = value || (group && !group.allowSwitchOff && !group.toggles.Exists(t => t != this && t.on));
+                // In a group, the only toggle that is on stays on.
+                on = value || (group && !group.toggles.Exists(t => t != this && t.on));
                 if (on && group)
                     foreach (var other in group.toggles.ToArray())
                         if (other != this)
@@ -102,17 +100,14 @@ namespace UnityEngine.UI
     public class ToggleGroup : MonoBehaviour
     {
         internal readonly List<Toggle> toggles = new List<Toggle>();
-
-        public bool allowSwitchOff { get; set; }
     }
 
     public class Slider : Selectable
     {
         private float current;
 
-        public float minValue { get; set; }
         public float maxValue { get; set; } = 1f;
-        public float value { get => current; set => current = Mathf.Clamp(value, minValue, maxValue); }
+        public float value { get => current; set => current = Mathf.Clamp(value, 0f, maxValue); }
     }
 
     public class InputField : Selectable
