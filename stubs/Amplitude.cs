@@ -1,4 +1,4 @@
-// Replacement for the Amplitude analytics SDK: records events and user properties, and prints each event.
+// Replacement for the Amplitude analytics SDK: records events and user properties, and prints each of them.
 using System;
 using System.Collections.Generic;
 using System.Text.Json;
@@ -20,14 +20,16 @@ public class Amplitude
         Console.WriteLine($"[amplitude] {eventName} {JsonSerializer.Serialize(eventProperties ?? new Dictionary<string, object>())}");
     }
 
-    public void setUserProperty(string property, object value) => UserProperties[property] = value;
+    public void setUserProperty(string property, object value) =>
+        setUserProperties(new Dictionary<string, object> { [property] = value });
 
     public void setUserProperties(IDictionary<string, object> properties)
     {
         foreach (var property in properties)
             UserProperties[property.Key] = property.Value;
+        Console.WriteLine($"[amplitude] user {JsonSerializer.Serialize(properties)}");
     }
 
     public void addUserProperty(string property, int value) =>
-        UserProperties[property] = (UserProperties.TryGetValue(property, out var old) ? Convert.ToInt32(old) : 0) + value;
+        setUserProperty(property, (UserProperties.TryGetValue(property, out var old) ? Convert.ToInt32(old) : 0) + value);
 }
