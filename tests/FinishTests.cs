@@ -17,6 +17,7 @@ public class FinishTests : GameTest
         var local = Users.Instance.Local;
         var games = local.Statistics.Get(UserStat.GameOver);
         var experience = local[Users.Score.Experience];
+        var difficulty = GameModeController.Difficulty;
         Commands.Execute("click Play");
         var crowds = CrowdController.Instance;
         int place = -1, size = -1;
@@ -35,6 +36,7 @@ public class FinishTests : GameTest
         Assert.Equal(9, rows.Length);
         Assert.Equal(mode.GetRewardExperience(8), int.Parse(rows[8].GetComponentsInChildren<Text>().Single(t => t.name == "Experience").text));
         Assert.Equal(experience + mode.GetRewardExperience(place), local[Users.Score.Experience]);
+        Assert.Equal(Mathf.Clamp01(difficulty + Mathf.Clamp((2 - place) / 2f, -1f, 1f) / 3f), GameModeController.Difficulty, 4);
         Assert.Equal("game_over", Amplitude.Instance.Events.Last().name);
         var saved = new LocalUserStatistics();
         saved.Init();

@@ -4,6 +4,7 @@ using Data.Statistics;
 using Dordevel.UI;
 using Gameplay;
 using Gameplay.Bonuses;
+using Gameplay.Paths;
 using Gameplay.Units;
 using UI.Gameplay;
 using UI.Screens;
@@ -29,6 +30,10 @@ public class MatchTests : GameTest
         Assert.Equal("0", texts.Single(t => t.name == "KillsCount").text);
         Assert.Equal(8 * 2 + 1 + 1, screen.GetComponentInChildren<HUDMarks>().transform.childCount);
         Assert.Equal("game_start", Amplitude.Instance.Events.Last().name);
+        var localColor = CrowdController.Instance.LocalPlayerCrowd.Player.User.Skin.Color;
+        var botColors = crowds.Where(c => !c.Player.IsLocal).Select(c => c.Player.User.Skin.Color).ToArray();
+        Assert.True(botColors.Distinct().Count() >= 7);
+        Assert.True(botColors.Count(c => c == localColor) <= 1);
 
         var gameplay = GameplayController.Instance;
         Commands.Execute("click Restart");
@@ -107,5 +112,41 @@ public class MatchTests : GameTest
         Assert.False(crowd.IsAbilityInUse);
         Assert.Equal(speed, crowd.Master.MoveSpeed);
         Assert.True(crowd.IsAbilityCanUse);
+    }
+
+    [Fact]
+    public void APathPointLeadsStraightOnOrTurnsWhenAsked()
+    {
+        var center = PathsController.Instance.GetPathPoint(Vector3.zero);
+
+        Assert.Equal(new Vector3(20f, 0f), center.GetNext(Vector3.right, false).transform.position);
+        Assert.Equal(0f, center.GetNext(Vector3.right, true).transform.position.x);
+    }
+
+    [Fact]
+    public void KillRecyclesACreepUnderTheLimitRemovesItOverTheLimitAndOnlyHidesAMaster()
+    {
+        Commands.Execute("click Play");
+        var units = UnitsController.Instance;
+        var bot = CrowdController.Instance.Crowds.First(c => !c.Player.IsLocal);
+        var creeps = units.Units.Where(u => u.Crowd == null).Take(2).ToArray();
+        bot.Add(creeps[0]);
+
+        units.UnitsCountLimit = units.Units.Count;
+        units.Kill(creeps[0]);
+        Assert.Null(creeps[0].Crowd);
+        Assert.Contains(creeps[0], units.Units);
+        Assert.True(creeps[0].GetComponent<UnitControllerAICreep>().enabled);
+
+        units.UnitsCountLimit = units.Units.Count - 1;
+        units.Kill(creeps[1]);
+        Assert.DoesNotContain(creeps[1], units.Units);
+        PlayerLoop.Frame();
+        Assert.False(creeps[1]);
+
+        units.Kill(bot.Master);
+        Assert.DoesNotContain(bot.Master, units.Units);
+        Assert.False(bot.Master.gameObject.activeSelf);
+        Assert.True(bot.Master);
     }
 }
