@@ -17,7 +17,7 @@ public static class Commands
         {
             case null:
                 break;
-            case "click" when words.Length > 1:
+            case "click" when words.Length == 2 || (words.Length == 3 && int.TryParse(words[2], out _)):
                 var index = words.Length > 2 ? int.Parse(words[2]) - 1 : 0;
                 var clickable = Find<Selectable>(words[1]).Where(s => s is IPointerClickHandler).ElementAtOrDefault(index);
                 if (clickable == null)
@@ -46,16 +46,16 @@ public static class Commands
                 area?.OnPointerUp(new PointerEventData(null) { position = end });
                 PlayerLoop.Frame();
                 break;
-            case "steer" when words.Length > 2:
-                Input.SetAxis("Horizontal", float.Parse(words[1], CultureInfo.InvariantCulture));
-                Input.SetAxis("Vertical", float.Parse(words[2], CultureInfo.InvariantCulture));
+            case "steer" when words.Length == 3 && Number(words[1], out var x) && Number(words[2], out var y):
+                Input.SetAxis("Horizontal", x);
+                Input.SetAxis("Vertical", y);
                 break;
             case "back":
                 Input.PressKey(KeyCode.Escape);
                 PlayerLoop.Frame();
                 break;
-            case "wait" when words.Length > 1:
-                PlayerLoop.Run(float.Parse(words[1], CultureInfo.InvariantCulture));
+            case "wait" when words.Length == 2 && Number(words[1], out var seconds):
+                PlayerLoop.Run(seconds);
                 break;
             case "show":
                 Show();
@@ -66,9 +66,11 @@ public static class Commands
         }
     }
 
-    // The active widgets of that name on the top screen; any name when it is null.
+    // The active widgets of that name on the top screen (none while a new scene has none yet); any name when it is null.
     public static T[] Find<T>(string name) where T : Component =>
-        ScreenController.Top.GetComponentsInChildren<T>().Where(c => name == null || c.name.Replace("(Clone)", string.Empty) == name).ToArray();
+        ScreenController.Top?.GetComponentsInChildren<T>().Where(c => name == null || c.name.Replace("(Clone)", string.Empty) == name).ToArray() ?? new T[0];
+
+    private static bool Number(string word, out float value) => float.TryParse(word, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
 
     // The top screen's texts and buttons, after the loading screen's texts while a scene loads.
     private static void Show()
@@ -80,7 +82,7 @@ public static class Commands
             foreach (var text in screen.GetComponentsInChildren<Text>().Where(t => t.text.Length > 0))
                 Console.WriteLine($"  {Path(text.transform, screen.transform)}: {text.text}");
         }
-        var buttons = top.GetComponentsInChildren<Selectable>().Where(s => s is IPointerClickHandler).Select(s =>
+        var buttons = Find<Selectable>(null).Where(s => s is IPointerClickHandler).Select(s =>
             s.name.Replace("(Clone)", string.Empty) + (s is Toggle toggle ? (toggle.isOn ? " [x]" : " [ ]") : string.Empty) + (s.interactable ? string.Empty : " (disabled)"));
         Console.WriteLine($"  buttons: {string.Join(", ", buttons)}");
     }

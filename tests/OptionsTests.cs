@@ -20,7 +20,7 @@ public class OptionsTests : GameTest
         Assert.Equal(Color.gray, Commands.Find<Image>("Sound").Single().color);
 
         Commands.Execute("click Language");
-        Assert.Equal("Sonido desactivado", Label("Sound"));
+        Assert.Equal("Sonido: no", Label("Sound"));
         Assert.Equal("Opciones", Commands.Find<Text>("Title").Single().text);
         Commands.Execute("click Language");
         Assert.Equal("Options", Commands.Find<Text>("Title").Single().text);
