@@ -19,7 +19,7 @@ public static class Commands
                 break;
             case "click" when words.Length == 2 || (words.Length == 3 && int.TryParse(words[2], out _)):
                 var index = words.Length > 2 ? int.Parse(words[2]) - 1 : 0;
-                var clickable = Find<Selectable>(words[1]).Where(s => s is IPointerClickHandler).ElementAtOrDefault(index);
+                var clickable = Clickables(words[1]).ElementAtOrDefault(index);
                 if (clickable == null)
                     Console.WriteLine($"No button '{words[1]}' here.");
                 else
@@ -68,7 +68,9 @@ public static class Commands
 
     // The active widgets of that name on the top screen (none while a new scene has none yet); any name when it is null.
     public static T[] Find<T>(string name) where T : Component =>
-        ScreenController.Top?.GetComponentsInChildren<T>().Where(c => name == null || c.name.Replace("(Clone)", string.Empty) == name).ToArray() ?? new T[0];
+        ScreenController.Top?.GetComponentsInChildren<T>().Where(c => name == null || Name(c) == name).ToArray() ?? new T[0];
+
+    private static Selectable[] Clickables(string name) => Find<Selectable>(name).Where(s => s is IPointerClickHandler).ToArray();
 
     private static bool Number(string word, out float value) => float.TryParse(word, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
 
@@ -82,12 +84,14 @@ public static class Commands
             foreach (var text in screen.GetComponentsInChildren<Text>().Where(t => t.text.Length > 0))
                 Console.WriteLine($"  {Path(text.transform, screen.transform)}: {text.text}");
         }
-        var buttons = Find<Selectable>(null).Where(s => s is IPointerClickHandler).Select(s =>
-            s.name.Replace("(Clone)", string.Empty) + (s is Toggle toggle ? (toggle.isOn ? " [x]" : " [ ]") : string.Empty) + (s.interactable ? string.Empty : " (disabled)"));
+        var buttons = Clickables(null).Select(s =>
+            Name(s) + (s is Toggle toggle ? (toggle.isOn ? " [x]" : " [ ]") : string.Empty) + (s.interactable ? string.Empty : " (disabled)"));
         Console.WriteLine($"  buttons: {string.Join(", ", buttons)}");
     }
 
     private static string Path(Transform transform, Transform root) =>
-        transform == root || transform.parent == root ? transform.name.Replace("(Clone)", string.Empty) :
-        Path(transform.parent, root) + "/" + transform.name.Replace("(Clone)", string.Empty);
+        transform == root || transform.parent == root ? Name(transform) : Path(transform.parent, root) + "/" + Name(transform);
+
+    // Clones are named as their originals.
+    private static string Name(UnityEngine.Object o) => o.name.Replace("(Clone)", string.Empty);
 }

@@ -23,28 +23,18 @@ public class RewardTests : GameTest
         Commands.Execute("click Play");
         LoseTheLocalMaster();
         Assert.IsType<FinishScreen>(ScreenController.Top);
-        var output = new StringWriter();
-        var console = Console.Out;
-        Console.SetOut(output);
 
-        try
-        {
-            Commands.Execute("back");
-            Assert.Equal("reward_Experience", Title());
-            Assert.Equal("levelup", Amplitude.Instance.Events.Last().name);
+        Commands.Execute("back");
+        Assert.Equal("reward_Experience", Title());
+        Assert.Equal("levelup", Amplitude.Instance.Events.Last().name);
 
-            Commands.Execute("back");
-            Assert.Equal("reward_kind", Title());
-            Assert.True(Users.Instance.Local.IsOwned(Skins.Instance["Ghost_White"]));
+        Commands.Execute("back");
+        Assert.Equal("reward_kind", Title());
+        Assert.True(Users.Instance.Local.IsOwned(Skins.Instance["Ghost_White"]));
 
-            Commands.Execute("back");
-            Assert.True(Loading.Instance.gameObject.activeSelf);
-            Assert.Contains("[ads] interstitial shown", output.ToString());
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
+        var printed = Printed(() => Commands.Execute("back"));
+        Assert.True(Loading.Instance.gameObject.activeSelf);
+        Assert.Contains("[ads] interstitial shown", printed);
         PlayerLoop.Run(0.5f);
         Assert.IsType<MainMenuScreen>(ScreenController.Top);
     }
@@ -53,23 +43,33 @@ public class RewardTests : GameTest
     public void AnInterstitialIsHeldBackWithinTheMinimalDelayAfterTheLastOneShown()
     {
         var ads = new AdsManager();
-        var output = new StringWriter();
-        var console = Console.Out;
-        Console.SetOut(output);
 
-        try
+        var printed = Printed(() =>
         {
             ads.ShowInterstitial();
             PlayerLoop.Run(4f);
             ads.ShowInterstitial();
             PlayerLoop.Run(1.5f);
             ads.ShowInterstitial();
+        });
+        Assert.Equal(2, Regex.Matches(printed, "interstitial shown").Count);
+    }
+
+    // What the game prints to stdout meanwhile, as the ad stand-in prints the ads it shows.
+    private static string Printed(Action action)
+    {
+        var output = new StringWriter();
+        var console = Console.Out;
+        Console.SetOut(output);
+        try
+        {
+            action();
         }
         finally
         {
             Console.SetOut(console);
         }
-        Assert.Equal(2, Regex.Matches(output.ToString(), "interstitial shown").Count);
+        return output.ToString();
     }
 
     private static string Title() => Assert.IsType<RewardPopup>(ScreenController.Top).GetComponentInChildren<LocalizeText>().ID;
