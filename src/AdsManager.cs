@@ -3,8 +3,8 @@ using UnityEngine;
 using Dordevel;
 
 /// <summary>
-/// Wraps interstitial and rewarded ads; every constructor and SetValues builds fresh wrappers and
-/// starts loading both at once.
+/// Wraps interstitial and rewarded ads; every constructor and SetValues builds fresh wrappers
+/// (SetValues none for disabled interstitials) and starts loading them at once.
 /// </summary>
 public class AdsManager : AbstractAdsManager
 {
@@ -84,15 +84,19 @@ public class AdsManager : AbstractAdsManager
     }
 
     /// <summary>
-    /// Replaces both wrappers, so any ad already loaded is discarded and loading restarts.
+    /// Replaces the wrappers, so any ad already loaded is discarded and loading restarts; disabled
+    /// interstitials stay disabled.
     /// </summary>
     public override void SetValues(float InterstitialMinimalDelay, int NativeMinimalShowRate)
     {
         this.InterstitialMinimalDelay = InterstitialMinimalDelay;
         this.NativeMinimalShowRate = NativeMinimalShowRate;
 
-        _interstitial = new DordevelInterstitialWrapper(SettingsSDK.GetAdsNetworksQueue(SettingsSDK.AdTypes.Interstitial));
-        _interstitial.Load();
+        if (_interstitial != null)
+        {
+            _interstitial = new DordevelInterstitialWrapper(SettingsSDK.GetAdsNetworksQueue(SettingsSDK.AdTypes.Interstitial));
+            _interstitial.Load();
+        }
 
         _rewarded = new DordevelRewardedWrapper(SettingsSDK.GetAdsNetworksQueue(SettingsSDK.AdTypes.Rewarded));
         _rewarded.Load();

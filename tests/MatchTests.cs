@@ -115,6 +115,32 @@ public class MatchTests : GameTest
     }
 
     [Fact]
+    public void AnAbilityButtonWithoutAProgressImageStaysStillAndStillUsesTheAbility()
+    {
+        Commands.Execute("click Play");
+        var crowd = CrowdController.Instance.LocalPlayerCrowd;
+        crowd.AbilityCharge = 1f;
+        var button = new GameObject("Ability").AddComponent<Button>();
+
+        Assert.False(button.gameObject.AddComponent<AbilityButton>().enabled);
+        PlayerLoop.Frame();
+        button.onClick.Invoke();
+        Assert.True(crowd.IsAbilityInUse);
+    }
+
+    [Fact]
+    public void GetExaminesTheUnitWhereTheLastScanStopped()
+    {
+        Commands.Execute("click Play");
+        LeaveMastersAlone();
+        var units = UnitsController.Instance;
+        var master = CrowdController.Instance.LocalPlayerCrowd.Master;
+        while (units.Get() != master) { }
+
+        Assert.Same(master, units.Get(crowdLocalPlayer: true));
+    }
+
+    [Fact]
     public void APathPointLeadsStraightOnOrTurnsWhenAsked()
     {
         var center = PathsController.Instance.GetPathPoint(Vector3.zero);

@@ -5,6 +5,7 @@ using Dordevel;
 using Dordevel.UI;
 using Gameplay;
 using Gameplay.Units;
+using UI;
 using UI.Screens;
 using UnityEngine.UI;
 using Xunit;
@@ -36,6 +37,16 @@ public class SkinsTests : GameTest
         Assert.Equal("change_skin", Amplitude.Instance.Events.Last().name);
         var view = CrowdController.Instance.LocalPlayerCrowd.Master.GetComponentInChildren<UnitView>();
         Assert.Equal("Sprinter_Blue", view.Skin.name);
+    }
+
+    [Fact]
+    public void AKindThatLeavesTheLastRowShortKeepsEveryButtonInsideTheAtlas()
+    {
+        Commands.Execute("click Skins");
+        Commands.Find<GridLayoutGroup>(null).Single().constraintCount = 3;
+
+        Commands.Execute("swipe left");
+        Assert.All(Commands.Find<SkinButton>("Skin"), button => Assert.InRange(button.View.uvRect.y, 0f, 1f));
     }
 
     private static string Text(string name) => Commands.Find<Text>(name).Single().text;

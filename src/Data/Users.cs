@@ -183,10 +183,10 @@ namespace Data
 				if (SavePrefs.HasKey(KeyLocalOwnedSkins))
 				{
 					var ownedSkins = SavePrefs.Get(KeyLocalOwnedSkins, string.Empty);
-					// IndexOf can hit part of a longer name, so the match only counts when a comma
-					// or the string edge sits on both sides.
+					// IndexOf can hit part of a longer name, so a match only counts when a comma
+					// or the string edge sits on both sides; every hit is checked.
 					var nameIndex = ownedSkins.IndexOf(skin.name);
-					if (nameIndex >= 0)
+					while (nameIndex >= 0)
 					{
 						var beforeIndex = nameIndex - 1;
 						var afterIndex = nameIndex + skin.name.Length;
@@ -195,6 +195,7 @@ namespace Data
 						{
 							return;
 						}
+						nameIndex = ownedSkins.IndexOf(skin.name, nameIndex + 1);
 					}
 
 					SavePrefs.Set(KeyLocalOwnedSkins, ownedSkins + ',' + skin.name);

@@ -18,7 +18,7 @@ namespace Gameplay
 		public void Init(GameplayController gameplay)
 		{
 			gameplay.OnInitialized.AddListener(OnGameplayInitialized);
-			CheckAndDeliver(true);
+			while (CheckAndDeliver(true)) { }
 		}
 
 		public void OnGameplayInitialized(GameplayController gameplay)

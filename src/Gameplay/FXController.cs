@@ -46,8 +46,8 @@ namespace Gameplay
 					// Skips bodies at the center, which have no direction and would divide by
 					// zero.
 					if (mag < 1e-6f) continue; // Wierd diceptive, but useful check for precise zeroness.
-					// Falloff is linear: full power at the center, zero at the radius edge.
-					var m = 1 - v.magnitude / radius;
+					// Falloff is linear: full power at the center, zero at the radius edge and beyond.
+					var m = Mathf.Clamp01(1 - v.magnitude / radius);
 					rb.AddForce(power * m * v / mag, ForceMode2D.Impulse);
 				}
 			}

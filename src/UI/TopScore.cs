@@ -23,6 +23,11 @@ namespace UI
 			OnStatisticChanged(UserStat.ScoreMax, statistics.Get(UserStat.ScoreMax), null);
 		}
 
+		private void OnDestroy()
+		{
+			Users.Instance.Local.Statistics.OnChanged.RemoveListener(OnStatisticChanged);
+		}
+
 		private void OnStatisticChanged(UserStat type, int value, object info)
 		{
 			if (type == UserStat.ScoreMax)

@@ -35,6 +35,11 @@ namespace UI
 			}
 		}
 
+		private void OnDestroy()
+		{
+			localUser?.OnScoreChanged.RemoveListener(UpdateScore);
+		}
+
 		private void UpdateScore(Score score, int value)
 		{
 			if (score == Score.Experience)

@@ -18,6 +18,8 @@ namespace UnityEngine.Events
 
         protected void Add(Delegate listener) => listeners.Add(listener);
 
+        protected void Remove(Delegate listener) => listeners.Remove(listener);
+
         // As in Unity, a listener whose target object has been destroyed is not called.
         protected T[] Calls<T>() where T : Delegate => listeners.Where(l => !(l.Target is Object o) || o).Cast<T>().ToArray();
     }
@@ -45,6 +47,7 @@ namespace UnityEngine.Events
     public class UnityEvent<T0, T1> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1> call) => Add(call);
+        public void RemoveListener(UnityAction<T0, T1> call) => Remove(call);
         public void Invoke(T0 arg0, T1 arg1)
         {
             foreach (var call in Calls<UnityAction<T0, T1>>())
@@ -55,6 +58,7 @@ namespace UnityEngine.Events
     public class UnityEvent<T0, T1, T2> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1, T2> call) => Add(call);
+        public void RemoveListener(UnityAction<T0, T1, T2> call) => Remove(call);
         public void Invoke(T0 arg0, T1 arg1, T2 arg2)
         {
             foreach (var call in Calls<UnityAction<T0, T1, T2>>())

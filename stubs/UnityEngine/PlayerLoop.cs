@@ -16,6 +16,7 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine) => PlayerLoop.StopCoroutine(routine);
         public void StopAllCoroutines() => PlayerLoop.StopAllCoroutines(this);
         public void Invoke(string methodName, float time) => PlayerLoop.Invoke(this, methodName, time);
+        public void CancelInvoke(string methodName) => PlayerLoop.CancelInvoke(this, methodName);
     }
 
     public class YieldInstruction { }
@@ -254,6 +255,8 @@ namespace UnityEngine
         }
 
         internal static void Invoke(MonoBehaviour target, string method, float delay) => invokes.Add((target, method, Time.clock + delay));
+
+        internal static void CancelInvoke(MonoBehaviour target, string method) => invokes.RemoveAll(i => i.target == target && i.method == method);
 
         private static void Step(Coroutine coroutine)
         {

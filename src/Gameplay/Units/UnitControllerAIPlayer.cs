@@ -141,8 +141,7 @@ namespace Gameplay.Units
                     Log($"Pursuit '{TargetUnit.name}'");
                     yield return StartCoroutine(PursuitRoutine());
                 }
-
-                if (Unit.Crowd.IsAbilityCanUse && (Random.value < difficulty) && (TimeSinceControllerStart > 5))
+                else
                 {
                     Debug.Log($"Bot '{name}' cannot find target. Dumb out.");
                     yield return WaitFor.Second;

@@ -234,11 +234,9 @@ namespace Gameplay.Units
             Unit       unit    = null;
             var        sqrDist = float.MaxValue;
             // Scans round-robin from the index after the last one, so repeated calls spread over
-            // the units. It stops one short of a full loop, so the unit at the start index is
-            // never checked.
-            var        index   = takeIndex % units.Count;
+            // the units; one full loop checks every unit once.
             takeIndex = (takeIndex + 1) % units.Count;
-            for (; takeIndex != index; takeIndex = (takeIndex + 1) % units.Count)
+            for (var checkedCount = 0; checkedCount < units.Count; checkedCount++, takeIndex = (takeIndex + 1) % units.Count)
             {
                 var u = units[takeIndex];
                 if ((crowdIgnore != null) && (u.Crowd == crowdIgnore))

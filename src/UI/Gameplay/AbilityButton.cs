@@ -44,7 +44,10 @@ namespace UI.Gameplay
                 enabled = false;
             }
             crowd = SingletonBehaviour<CrowdController>.Instance.LocalPlayerCrowd;
-            progress.fillAmount = 0f;
+            if (progress)
+            {
+                progress.fillAmount = 0f;
+            }
             Interactable = true;
             if (icon)
             {

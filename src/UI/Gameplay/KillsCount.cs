@@ -19,6 +19,11 @@ namespace UI.Gameplay
             OnStatisticChanged(Data.Statistics.UserStat.Kill, 0, null);
         }
 
+        private void OnDestroy()
+        {
+            SingletonScriptableObject<Users>.Instance.Local.Statistics.OnChanged.RemoveListener(OnStatisticChanged);
+        }
+
         private void OnStatisticChanged(Data.Statistics.UserStat type, int value, object info)
         {
             if (type == Data.Statistics.UserStat.Kill)

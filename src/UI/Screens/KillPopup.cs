@@ -21,11 +21,13 @@ namespace UI.Screens
 		public override void Show(object[] args = null)
 		{
 			base.Show(args);
-			if (args.Length == 1 && args[0] is PlayersController.Player player)
+			if (args?.Length == 1 && args[0] is PlayersController.Player player)
 			{
 				Show(player);
 			}
-			// Closes itself after showDuration seconds as if back was pressed.
+			// Closes itself after showDuration seconds as if back was pressed; a close still
+			// pending from an earlier show is dropped.
+			CancelInvoke(nameof(OnBackPressed));
 			Invoke(nameof(OnBackPressed), showDuration);
 		}
 

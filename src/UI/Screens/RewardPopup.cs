@@ -26,13 +26,13 @@ namespace UI.Screens
         {
             base.Show(args);
 
-            if (args.Length == 2 && args[0] is User && args[1] is Score)
+            if (args?.Length == 2 && args[0] is User && args[1] is Score)
             {
                 Show((User)args[0], (Score)args[1]);
                 return;
             }
 
-            if (args.Length == 1)
+            if (args?.Length == 1)
             {
                 if (args[0] is Skin)
                 {

@@ -179,10 +179,10 @@ namespace UI.Screens
         private void Rebuild()
         {
             var skins = SingletonScriptableObject<Skins>.Instance[CurrentKind];
-            // Without a grid, columns are ceil(sqrt(count)); for 10 skins that gives 4. Rows use
-            // integer division, so 10 skins in 4 columns gives (4, 2).
+            // Without a grid, columns are ceil(sqrt(count)); for 10 skins that gives 4. Rows round
+            // up, so 10 skins in 4 columns gives (4, 3).
             var constraintCount = skinsGrid ? skinsGrid.constraintCount : Mathf.CeilToInt(Mathf.Sqrt(skins.Count));
-            var constrainSize = new Vector2Int(constraintCount, skins.Count / constraintCount);
+            var constrainSize = new Vector2Int(constraintCount, Mathf.CeilToInt((float)skins.Count / constraintCount));
             // Selection order: the user's own skin if it is of this kind, else the first owned
             // skin of the kind, else a random one.
             if (localUser.Skin.Kind == CurrentKind)
