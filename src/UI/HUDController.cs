@@ -76,6 +76,12 @@ namespace UI
 			return false;
 		}
 
+		private void OnDestroy()
+		{
+			localUser?.OnSkinOwned.RemoveListener(OnLocalPlayerSkinOwned);
+			localUser?.Statistics.OnChanged.RemoveListener(OnStatisticChange);
+		}
+
 		private void OnLocalPlayerSkinOwned(Skin skin)
 		{
 			if (ownedKindsOld.Contains(skin.Kind))
