@@ -3,8 +3,8 @@ using UnityEngine;
 using Dordevel;
 
 /// <summary>
-/// Wraps interstitial and rewarded ads; every constructor and SetValues builds fresh wrappers
-/// (SetValues none for disabled interstitials) and starts loading them at once.
+/// Wraps interstitial and rewarded ads; every constructor and SetValues builds fresh wrappers and
+/// starts loading them at once, but SetValues leaves disabled interstitials disabled.
 /// </summary>
 public class AdsManager : AbstractAdsManager
 {
