@@ -146,9 +146,9 @@ namespace Gameplay
 			var diffIncrease = Mathf.Clamp((2 - place) / 2f,-1f,1f);
 			Difficulty += diffIncrease / winsForMaxDifficulty;
 
-			var rl = crowds.RatedCrowds;
+			var ratedCrowds = crowds.RatedCrowds;
 			// Every crowd is rewarded by its rank; places past the table get the last entry.
-			for (var i = 0; i < rl.Count; i++) rl[i].Player.User[Users.Score.Experience] += GetRewardExperience(i);
+			for (var i = 0; i < ratedCrowds.Count; i++) ratedCrowds[i].Player.User[Users.Score.Experience] += GetRewardExperience(i);
 
 			if (place == 0)
 			{

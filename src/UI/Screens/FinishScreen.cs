@@ -31,7 +31,7 @@ namespace UI.Screens
 		private RectTransform[] layoutRoots;
 
 		private GameModeController mode;
-		private CrowdController crowd;
+		private CrowdController crowds;
 		private UnitsController units;
 
 		/// <summary>
@@ -53,7 +53,7 @@ namespace UI.Screens
 			base.Show(args);
 
 			mode = GameModeController.Instance;
-			crowd = CrowdController.Instance;
+			crowds = CrowdController.Instance;
 			units = UnitsController.Instance;
 
 			if (title)
@@ -84,7 +84,7 @@ namespace UI.Screens
 			if (rewardExperience)
 			{
 				// The reward depends on the local crowd's place in the rating, not on the outcome.
-				int index = crowd.GetCrowdIndexInRating(crowd.LocalPlayerCrowd);
+				int index = crowds.GetCrowdIndexInRating(crowds.LocalPlayerCrowd);
 				int experience = mode.GetRewardExperience(index);
 				rewardExperience.text = experience.ToString();
 			}
@@ -110,19 +110,19 @@ namespace UI.Screens
 				return;
 			}
 			List<LeaderboardRow> rows = null;
-			var crowds = crowd.RatedCrowds;
+			var ratedCrowds = crowds.RatedCrowds;
 			int activeRows = 0;
-			for (int i = 0; i < crowds.Count; i++)
+			for (int i = 0; i < ratedCrowds.Count; i++)
 			{
-				var crw = crowds[i];
-				if (onlyLocal && !crw.Player.IsLocal)
+				var ratedCrowd = ratedCrowds[i];
+				if (onlyLocal && !ratedCrowd.Player.IsLocal)
 				{
 					continue;
 				}
 				// activeRows counts the rows filled, while i stays the rating place, so a
 				// local-only row still shows its real place and reward.
 				LeaderboardRow row = leaderboardPlace.GetChildOrClone(activeRows++, ref rows);
-				row.Init(crowds[i], mode.GetRewardExperience(i), i);
+				row.Init(ratedCrowd, mode.GetRewardExperience(i), i);
 			}
 		}
 	}

@@ -30,10 +30,10 @@ namespace UI.Screens
 		{
 			base.Init();
 			UnitsController units = UnitsController.Instance;
-			CrowdController crowd = CrowdController.Instance;
+			CrowdController crowds = CrowdController.Instance;
 			BonusesController bonuses = BonusesController.Instance;
 			GameModeController mode = GameModeController.Instance;
-			scoresBar?.Init(crowd);
+			scoresBar?.Init(crowds);
 			marks?.Init(units, bonuses);
 			timer?.Init(mode);
 			killsCount?.Init();

@@ -47,9 +47,9 @@ namespace UI.Screens
             set
             {
                 _selectedSkin = value;
-                foreach (var crowd in SingletonBehaviour<CrowdController>.Instance.LocalPlayerCrowd.Units)
+                foreach (var unit in SingletonBehaviour<CrowdController>.Instance.LocalPlayerCrowd.Units)
                 {
-                    var unitView = crowd.GetComponentInChildren<UnitView>();
+                    var unitView = unit.GetComponentInChildren<UnitView>();
                     if (unitView)
                     {
                         unitView.Skin = _selectedSkin;
