@@ -146,9 +146,9 @@ namespace Gameplay.Units
                 {
                     // position is never null inside this branch, so the random fallback is not
                     // used and all units spawn at the same point.
-                    var direction = position ?? new Vector3(Random.Range(-areaSize.x, areaSize.x), Random.Range(-areaSize.y, areaSize.y), 0);
+                    var spawnPosition = position ?? new Vector3(Random.Range(-areaSize.x, areaSize.x), Random.Range(-areaSize.y, areaSize.y), 0);
                     var rotation = Quaternion.Euler(0, 0, Random.Range(-180, 180));
-                    unit = Instantiate(unitCreepPrefab, direction, rotation);
+                    unit = Instantiate(unitCreepPrefab, spawnPosition, rotation);
                     unit.gameObject.AddComponent<UnitControllerAICreep>();
                 }
                 else
@@ -251,7 +251,7 @@ namespace Gameplay.Units
                     continue;
                 // A unit counts as reachable only if a line to it hits nothing on the default
                 // layer.
-                if (reachableFrom != null && (bool) Physics2D.Linecast(reachableFrom.Value, u.Position, Layers.DefaultMask))
+                if (reachableFrom != null && Physics2D.Linecast(reachableFrom.Value, u.Position, Layers.DefaultMask))
                     continue;
 
                 if (area.HasValue)
@@ -370,15 +370,15 @@ namespace Gameplay.Units
             // With no wall in the way, the unit goes about 0.618 of the allowed distance along the
             // line from the master.
             var reposition = hit ? hit.point : begin + direction.normalized * maxDistance * 0.618034f;
-            Vector2 content = camera.WorldToViewportPoint(reposition);
-            if (Const.UnitRect.Contains(content))
+            Vector2 viewportPoint = camera.WorldToViewportPoint(reposition);
+            if (Const.UnitRect.Contains(viewportPoint))
             {
                 var center = Vector2.one * 0.5f;
                 // If that point would be on screen, it is pushed out along the same direction to
                 // about 0.707 from the viewport centre, beyond the corners.
-                content =  (content - center).normalized * 1f / Mathf.Sqrt(2f) + center;
+                viewportPoint =  (viewportPoint - center).normalized * 1f / Mathf.Sqrt(2f) + center;
 
-                var ray      = camera.ViewportPointToRay(content);
+                var ray      = camera.ViewportPointToRay(viewportPoint);
                 var plane    = new Plane(Vector3.forward, Vector3.zero);
                 // Projects onto the z = 0 plane to get a world position back.
                 plane.Raycast(ray, out var distance);
