@@ -44,19 +44,19 @@ namespace Gameplay
             size.x = Mathf.Max(1, size.x);
             size.y = Mathf.Max(1, size.y);
 
-            var bmcs = new List<BoxCollider2D>(GetComponents<BoxCollider2D>());
+            var boxColliders = new List<BoxCollider2D>(GetComponents<BoxCollider2D>());
             // Exactly four box colliders are kept as walls: extra ones are destroyed and missing
             // ones added.
-            while (bmcs.Count != 4)
+            while (boxColliders.Count != 4)
             {
-                if (bmcs.Count > 4)
+                if (boxColliders.Count > 4)
                 {
-                    DestroyImmediate(bmcs[bmcs.Count - 1]);
-                    bmcs.RemoveAt(bmcs.Count - 1);
+                    DestroyImmediate(boxColliders[boxColliders.Count - 1]);
+                    boxColliders.RemoveAt(boxColliders.Count - 1);
                 }
                 else
                 {
-                    bmcs.Add(gameObject.AddComponent<BoxCollider2D>());
+                    boxColliders.Add(gameObject.AddComponent<BoxCollider2D>());
                 }
             }
 
@@ -65,22 +65,22 @@ namespace Gameplay
             // and within ±2.5 on y.
             var sizeDouble = size * 2;
 
-            var horizontalBoundLeft = bmcs[0];
-            var horizontalBoundRight = bmcs[2];
+            var horizontalBoundLeft = boxColliders[0];
+            var horizontalBoundRight = boxColliders[2];
             var horizontalBoundSize = new Vector2(size.x, sizeDouble.y);
             horizontalBoundRight.size = horizontalBoundSize;
             horizontalBoundLeft.size = horizontalBoundSize;
 
-            var verticalBoundTop = bmcs[1];
-            var verticalBoundBottom = bmcs[3];
+            var verticalBoundTop = boxColliders[1];
+            var verticalBoundBottom = boxColliders[3];
             var verticalBoundSize = new Vector2(sizeDouble.x, size.y);
             verticalBoundBottom.size = verticalBoundSize;
             verticalBoundTop.size = verticalBoundSize;
 
-            bmcs[0].offset = new Vector2(-size.x, 0);
-            bmcs[1].offset = new Vector2(0, size.y);
-            bmcs[2].offset = new Vector2(size.x, 0);
-            bmcs[3].offset = new Vector2(0, -size.y);
+            boxColliders[0].offset = new Vector2(-size.x, 0);
+            boxColliders[1].offset = new Vector2(0, size.y);
+            boxColliders[2].offset = new Vector2(size.x, 0);
+            boxColliders[3].offset = new Vector2(0, -size.y);
 
             gameObject.isStatic = true;
         }
