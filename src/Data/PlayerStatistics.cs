@@ -183,11 +183,11 @@ namespace Data
         /// </summary>
         public int CaptureChange(ParamType type)
         {
-            var was = Get(type);
-            var gap = (capturedValues.TryGetValue(type, out var present)) ? (was - present) : (0);
-            capturedValues[type] = was;
+            var value = Get(type);
+            var change = capturedValues.TryGetValue(type, out var captured) ? value - captured : 0;
+            capturedValues[type] = value;
             
-            return gap;
+            return change;
         }
         #endregion
 
